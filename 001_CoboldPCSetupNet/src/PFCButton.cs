@@ -30,16 +30,17 @@ namespace CoboldPCSetup.Net
                 System.Drawing.SizeF fSz = pevent.Graphics.MeasureString(bText, base.Font,
                     new System.Drawing.SizeF(r.Width, r.Height), fmt);
                 tSz = System.Drawing.Size.Ceiling(fSz);
+
+                // Leaves a 4 pixel margin inside the button edge before aligning the text.
+                r.Inflate(-4, -4);
+                r = VAlignWithin(tSz, r, base.TextAlign);
+                r = HAlignWithin(tSz, r, base.TextAlign);
+
+                // Output text with the same format, so the hotkey letter is underlined instead of
+                // '&' being drawn and the caption cut short.
+                pevent.Graphics.DrawString(bText, base.Font,
+                    new System.Drawing.SolidBrush(base.ForeColor), r, fmt);
             }
-
-            // Leaves a 4 pixel margin inside the button edge before aligning the text.
-            r.Inflate(-4, -4);
-            r = VAlignWithin(tSz, r, base.TextAlign);
-            r = HAlignWithin(tSz, r, base.TextAlign);
-
-            // Output text
-            pevent.Graphics.DrawString(bText, base.Font,
-                new System.Drawing.SolidBrush(base.ForeColor), r);
         }
 
         /// <summary>

@@ -45,15 +45,7 @@ namespace CoboldPCSetup.Net
                     return;
                 }
                 if (arg.Equals("-remove_install_lock"))
-                {
-                    // Opening HKLM for writing depends on the administrator check above.
-                    var runOnce = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\RunOnce", true);
-                    var value = (string)runOnce.GetValue("BlockHPDriverInstallation");
-                    if (value != null)
-                    {
-                        runOnce.DeleteValue("BlockHPDriverInstallation");
-                    }
-                }
+                    RemoveInstallLock();
             }
 
             // Passes an empty string unless exactly two arguments were given.
@@ -62,6 +54,21 @@ namespace CoboldPCSetup.Net
             // Must come after bAdminMode is set so the buttons reflect the mode.
             f.SetAdminButtons();
             System.Windows.Forms.Application.Run(f);
+        }
+
+        /// <summary>
+        /// Removes the driver reinstall lock: the BlockHPDriverInstallation value under RunOnce.
+        /// Called by the -remove_install_lock switch and by Form1's Remove install lock button.
+        /// </summary>
+        internal static void RemoveInstallLock()
+        {
+            // Opening HKLM for writing depends on the administrator check in Main.
+            var runOnce = Microsoft.Win32.Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\RunOnce", true);
+            var value = (string)runOnce.GetValue("BlockHPDriverInstallation");
+            if (value != null)
+            {
+                runOnce.DeleteValue("BlockHPDriverInstallation");
+            }
         }
 
         private static bool RunWithRights()
