@@ -115,6 +115,34 @@ namespace talrano {
 			return GetTDCInfo(index);
 		}
 
+		public HPTDCInfo GetTDCInfo(int index) {
+			TDCInfo *native=NativeMethods.GetTDCInfo(manager,index);
+			if (native==null) {
+				throw new HPTDCException("No TDC board at index "+index+".");
+			}
+			// Copied at once: the driver reuses its record for the next call.
+			HPTDCInfo info=new HPTDCInfo();
+			info.index=native->index;
+			info.channelStart=native->channelStart;
+			info.channelCount=native->channelCount;
+			info.highResChannelCount=native->highResChannelCount;
+			info.highResChannelStart=native->highResChannelStart;
+			info.lowResChannelCount=native->lowResChannelCount;
+			info.lowResChannelStart=native->lowResChannelStart;
+			info.resolution=native->resolution;
+			info.serialNumber=native->serialNumber;
+			info.version=native->version;
+			info.fifoSize=native->fifoSize;
+			info.INLCorrection=new int[TDCInfo.TABLE_SIZE];
+			Marshal.Copy((IntPtr)native->INLCorrection,info.INLCorrection,0,TDCInfo.TABLE_SIZE);
+			info.DNLData=new short[TDCInfo.TABLE_SIZE];
+			Marshal.Copy((IntPtr)native->DNLData,info.DNLData,0,TDCInfo.TABLE_SIZE);
+			info.flashValid=native->flashValid!=0;
+			info.boardConfiguration=native->boardConfiguration;
+			info.bufferSize=native->bufferSize;
+			return info;
+		}
+
 		public void Continue() {
 			NativeMethods.Continue(manager);
 		}
