@@ -8,6 +8,12 @@ namespace CoboldPCSetup.Net
         /// text of its own under it.
         /// </summary>
         string bText;
+
+        /// <summary>
+        /// Set while the base button paints, so that it reads an empty Text and draws no caption.
+        /// </summary>
+        bool basePainting;
+
         public PFCButton()
         {
             bText = base.Text;
@@ -16,7 +22,9 @@ namespace CoboldPCSetup.Net
 
         protected override void OnPaint(System.Windows.Forms.PaintEventArgs pevent)
         {
+            basePainting = true;
             base.OnPaint(pevent);
+            basePainting = false;
 
             System.Drawing.Rectangle r = this.ClientRectangle;
             System.Drawing.Size tSz = System.Drawing.Size.Empty;
@@ -121,14 +129,14 @@ namespace CoboldPCSetup.Net
         }
 
         /// <summary>
-        /// Reads return the empty base text, not the shown caption; writes keep the base text empty
-        /// so the base paint never draws it.
+        /// Reads return the shown caption, but the empty base text while the base button paints;
+        /// writes keep the base text empty so the base paint never draws it.
         /// </summary>
         public override string Text
         {
             get
             {
-                return (base.Text);
+                return (basePainting ? base.Text : bText);
             }
             set
             {

@@ -55,6 +55,42 @@ namespace CoboldPCSetup.Net.Tests
         }
 
         [Xunit.Fact]
+        public void PFCButtonUnderlinesAndKeepsItsHotkey()
+        {
+            // "&x" may differ from "x" only in the underline's row, not by a drawn '&'.
+            var rows = new System.Collections.Generic.HashSet<int>();
+            using (System.Drawing.Bitmap marked = Paint("&x"), plain = Paint("x"))
+                for (int y = 0; y < plain.Height; y++)
+                    for (int x = 0; x < plain.Width; x++)
+                        if (marked.GetPixel(x, y) != plain.GetPixel(x, y))
+                            rows.Add(y);
+            Xunit.Assert.True(rows.Count <= 1);
+
+            using (Form1 f = new Form1(""))
+            {
+                f.Show();
+                // The base button matches the hotkey against Text; Alt+X must close the window.
+                typeof(System.Windows.Forms.Control).GetMethod("ProcessMnemonic",
+                    System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                    .Invoke(f.exitButton, new object[] { 'x' });
+                Xunit.Assert.False(f.Visible);
+            }
+        }
+
+        static System.Drawing.Bitmap Paint(string text)
+        {
+            var bitmap = new System.Drawing.Bitmap(200, 30);
+            using (PFCButton b = new PFCButton())
+            {
+                b.Size = bitmap.Size;
+                b.Font = new System.Drawing.Font("Microsoft Sans Serif", 9F);
+                b.Text = text;
+                b.DrawToBitmap(bitmap, new System.Drawing.Rectangle(System.Drawing.Point.Empty, bitmap.Size));
+            }
+            return bitmap;
+        }
+
+        [Xunit.Fact]
         public void PFCButtonAlignsRightAndCentre()
         {
             var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
