@@ -59,15 +59,14 @@ namespace CoboldPCSetup.Net
             System.Drawing.ContentAlignment align)
         {
             // Figure horizontal alignment for left/center/right based on TextAlign
-            bool left = false;
+            bool right = false;
             bool center = false;
 
             if ((align == System.Drawing.ContentAlignment.BottomRight) ||
                 (align == System.Drawing.ContentAlignment.MiddleRight) ||
                 (align == System.Drawing.ContentAlignment.TopRight))
             {
-                // Despite its name, this flag means right alignment.
-                left = true;
+                right = true;
             }
             if ((align == System.Drawing.ContentAlignment.BottomCenter) ||
                 (align == System.Drawing.ContentAlignment.MiddleCenter) ||
@@ -76,7 +75,7 @@ namespace CoboldPCSetup.Net
                 center = true;
             }
 
-            if (left)
+            if (right)
             {
                 withinThis.X += withinThis.Width - alignThis.Width;
             }
