@@ -75,14 +75,13 @@ namespace CoboldPCSetup.Net
         {
             System.Security.Principal.WindowsIdentity identity = System.Security.Principal.WindowsIdentity.GetCurrent();
             System.Security.Principal.WindowsPrincipal principal = new System.Security.Principal.WindowsPrincipal(identity);
-            var isAdmin = principal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
-            return isAdmin;
+            return principal.IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
         }
 
         private static void RunElevated(string fileName, string[] args)
         {
             // runas 
-            var process = new System.Diagnostics.ProcessStartInfo
+            var startInfo = new System.Diagnostics.ProcessStartInfo
             {
                 Verb = "runas",
                 FileName = fileName,
@@ -91,7 +90,7 @@ namespace CoboldPCSetup.Net
 
             try
             {
-                System.Diagnostics.Process.Start(process);
+                System.Diagnostics.Process.Start(startInfo);
             }
             catch (System.ComponentModel.Win32Exception)
             {
@@ -115,8 +114,7 @@ namespace CoboldPCSetup.Net
         public static bool IsUACEnabledOS()
         {
             int version = System.Environment.OSVersion.Version.Major;
-            int minor = System.Environment.OSVersion.Version.Minor;
-            // Major version 6 or higher counts as a UAC system; the minor version is not used.
+            // Major version 6 or higher counts as a UAC system.
             return (version >= 6);
         }
 
