@@ -181,15 +181,15 @@ namespace talrano {
 		public bool ReadConfigFile(string filenameManaged) {
 			IntPtr ip = Marshal.StringToHGlobalAnsi(filenameManaged);
 			sbyte* ch = (sbyte*)ip.ToPointer();
-			bool b=false;
+			bool read=false;
 			try {
 				// The try/finally frees the filename buffer even when the driver throws, and false
 				// is returned if nothing is read.
-				b=NativeMethods.ReadConfigurationFile(manager,ch);
+				read=NativeMethods.ReadConfigurationFile(manager,ch);
 			} finally {
 				Marshal.FreeHGlobal(ip);
 			}
-			return b;
+			return read;
 		}
 
 		public void ReadConfigString(string configManaged) {
